@@ -166,7 +166,7 @@ namespace CommunityBar
 		private void CreateMenu()
 		{
 			Button leaveGroupBtn = new Button();
-			leaveGroupBtn.Height = 18;
+			leaveGroupBtn.Height = 22;
 			leaveGroupBtn.Text = "Leave this Place";
 			leaveGroupBtn.Click += new EventHandler(leaveGroupBtn_Click);
 			// With Dock Top, each control added later docks above earlier ones, so the leave
@@ -177,7 +177,7 @@ namespace CommunityBar
 			foreach(string itemType in mainModel.ItemTypes)
 			{
 				Button itemBtn = new Button();
-				itemBtn.Height = 18;
+				itemBtn.Height = 22;
 				itemBtn.Text = itemType;
 				itemBtn.Dock = System.Windows.Forms.DockStyle.Top;
 				itemBtn.Click +=

@@ -93,6 +93,7 @@ namespace ChatItem {
 			transEntry.ForeColor = System.Drawing.Color.Black;
 
 			transEntry.Size = size;
+			transEntry.Text = (String) sd[this.Key + "/text"];
 			
 			transEntry.Disposed += new EventHandler(transEntry_Disposed);
 
