@@ -42,6 +42,13 @@ namespace CommunityBar.Tests
 			menu.Controls.OfType<Button>().Single(b => b.Text == "Chat").PerformClick();
 			Assert.Equal(width + 150, view.Width);
 			Bars.WaitFor(() => bobPlace.Items.Count == 1);
+
+			// A member who left is no longer listed, whatever his status does later.
+			bob.Owner.UnsubscribePlace(bobPlace);
+			Bars.WaitFor(() => offline.Items.Count == 0);
+			bob.Owner.Status = "Online";
+			Bars.WaitFor(() => (string) alice.Dictionary[bob.Owner.Key + "status"] == "Online");
+			Assert.Single(online.Items);
 			form.Close();
 		}
 

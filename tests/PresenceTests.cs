@@ -1,4 +1,7 @@
+using System;
 using System.Drawing;
+using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using CbModel;
 using PresenceItem;
@@ -41,6 +44,23 @@ namespace CommunityBar.Tests
 			PresenceItem.PresenceItem lateViewers = (PresenceItem.PresenceItem) ((Item) latePlace.Items[0]).Implementation;
 			Assert.True(lateViewers.IsActive("name"));
 			FrameShownBy(lateViewers);
+			owners.StopItem();
+		}
+
+		[Fact]
+		public void ViewersWindowsOpenedBeforeTheVideoStayCurrentAndTheirClicksSendNothing()
+		{
+			viewers.SeparateItem();
+			ComboBox choices = (ComboBox) viewers.GetTransientFocus(side).Controls.Find("itemSelectBox", false)[0];
+			owners.ActivateItem("video");
+
+			PictureBox view = FrameShownBy(viewers);
+			Assert.Contains("video", choices.Items.Cast<string>());
+			Image shown = view.Image;
+			typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view, new object[] { EventArgs.Empty });
+			Bars.WaitFor(() => view.Image != shown);
+			// The frame it replaced is freed.
+			Assert.Throws<ArgumentException>(() => shown.Width);
 			owners.StopItem();
 		}
 

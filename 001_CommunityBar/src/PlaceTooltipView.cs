@@ -60,6 +60,15 @@ namespace CommunityBar
 		{
 			if( disposing && components != null )
 				components.Dispose();
+			if( disposing )
+			{
+				this.place.ItemAdded -= new CbModel.ItemEventHandler(place_ItemAdded);
+				this.place.ItemRemoved -= new CbModel.ItemEventHandler(place_ItemRemoved);
+				this.place.PersonSubscribed -= new CbModel.PersonEventHandler(place_PersonSubscribed);
+				this.place.PersonUnsubscribed -= new CbModel.PersonEventHandler(place_PersonUnsubscribed);
+				foreach(CbModel.Person person in place.People)
+					person.StatusChanged -= new CbModel.PersonEventHandler(p_StatusChanged);
+			}
 			base.Dispose( disposing );
 		}
 
@@ -221,7 +230,10 @@ namespace CommunityBar
 			// Grid positions come from Controls.Count, so one removal means removing every item
 			// view and laying them all out again.
 			foreach(System.Windows.Forms.Control control in itemViews)
+			{
 				itemPanel.Controls.Remove(control);
+				control.Dispose();
+			}
 			itemViews.Clear();
 
 			// The size goes back to the item-less base first, because AddItem only ever grows
@@ -300,6 +312,8 @@ namespace CommunityBar
 
 			if(offlineMemberListBox.Items.Contains(e.Person))
 				offlineMemberListBox.Items.Remove(e.Person);
+
+			e.Person.StatusChanged -= new CbModel.PersonEventHandler(p_StatusChanged);
 		}
 
 		public override void Maximise()

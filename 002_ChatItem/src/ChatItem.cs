@@ -73,7 +73,10 @@ namespace ChatItem {
 			}
 		}
 
-		public void StopItem() {}
+		public void StopItem() {
+			keySub.Enabled = false;
+			if (changeSub != null) changeSub.Enabled = false;
+		}
 
 		public string Key {
 			get {

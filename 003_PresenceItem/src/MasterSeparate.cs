@@ -53,6 +53,8 @@ namespace PresenceItem
 				{
 					components.Dispose();
 				}
+				this.presence.ItemActivated -= new PresenceItemEventHandler(presence_ItemActivated);
+				this.presence.ItemDeActivated -= new PresenceItemEventHandler(presence_ItemDeActivated);
 			}
 			base.Dispose( disposing );
 		}
@@ -139,9 +141,16 @@ namespace PresenceItem
 				item = l;
 			}
 
-			// Needs a panel registered for itemName in DisplayItems.
+			// Only items given a panel in DisplayItems are shown; the default item and, for a
+			// viewer, items switched on after the window opened have none.
 			Panel p = (Panel) itemDisplays[itemName];
+			if (p == null)
+				return;
+			Control[] old = new Control[p.Controls.Count];
+			p.Controls.CopyTo(old, 0);
 			p.Controls.Clear();
+			foreach (Control o in old)
+				o.Dispose();
 			if (master)
 			{
 				CheckBox c = new CheckBox();

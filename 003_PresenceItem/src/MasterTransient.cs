@@ -52,6 +52,9 @@ namespace PresenceItem
 				{
 					components.Dispose();
 				}
+				presence.ItemActivated -= new PresenceItemEventHandler(presence_ItemActivated);
+				presence.ItemDeActivated -= new PresenceItemEventHandler(presence_ItemDeActivated);
+				presence.CurrentItemChanged -= new PresenceItemEventHandler(presence_CurrentItemChanged);
 			}
 			base.Dispose( disposing );
 		}
@@ -144,7 +147,11 @@ namespace PresenceItem
 		{
 			// name must be a key of ActiveItems.
 			IPresenceComponent presenceComponent  = presence.ActiveItems[name] as IPresenceComponent;
+			Control[] old = new Control[viewerBox.Controls.Count];
+			viewerBox.Controls.CopyTo(old, 0);
 			viewerBox.Controls.Clear();
+			foreach (Control o in old)
+				o.Dispose();
 			viewerBox.Controls.Add(presenceComponent.GetTransientFocus(viewerBox.Size));
 	
 			// The selection is set only when it differs. Setting the same item raises no

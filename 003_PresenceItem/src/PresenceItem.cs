@@ -225,6 +225,8 @@ namespace PresenceItem
 			}
 			// Dictionary nodes are left in place; only local components are stopped and dropped.
 			activeItems.Clear();
+			itemActive.Enabled = false;
+			started = false;
 		}
 
 		public int MaxHeight()

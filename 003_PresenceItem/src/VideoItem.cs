@@ -108,19 +108,24 @@ namespace PresenceItem
 				{
 					IJPEG j = new JPEG();
 					Photo p = (Photo) j.Decompress((Collabrary.Buffer) e.Value);
+					Image blank = im;
 					im = System.Drawing.Image.FromHbitmap((IntPtr) p.Hbitmap);
+					blank.Dispose();
 				}
 				catch (Exception)
 				{
 					//do nothing; 
 				}
 
-				// One Image instance is shared by all picture boxes.
+				// One Image instance is shared by all picture boxes; the one it replaces is freed.
+				Image previous = medium.Image;
 				medium.Image = im; 
 				foreach (PictureBox p in transients)
 						p.Image = im;
 				if (separate != null)
 					separate.Image = im;
+				if (previous != null)
+					previous.Dispose();
 			}
 		}
 		
@@ -194,6 +199,7 @@ namespace PresenceItem
 				this.camera.FrameRate = 0.0f; 
 				camera = null; 
 			}
+			imageSub.Enabled = false;
 		}
 
 		public int MaxHeight()
@@ -213,8 +219,10 @@ namespace PresenceItem
 
 		private void picture_Click(object sender, EventArgs e)
 		{
-			// Clicking any view publishes the camera's current frame as a new snapshot. This needs
-			// a camera, which StopItem clears.
+			// Clicking any view publishes the camera's current frame as a new snapshot. Only the
+			// owner's bar has a camera, until StopItem clears it; elsewhere a click does nothing.
+			if (camera == null)
+				return;
 			IPhoto frame = camera.Frame;
 			this.camera_Captured(frame);
 		}

@@ -1,7 +1,7 @@
 // Stand-in for the GroupLab.Networking subscription, which is outside code. Once enabled it
 // reports a Create for every key of its dictionary that matches the pattern, then each later
-// Create, Change or Delete. In a pattern, ? stands for one segment of one or more characters other
-// than / and ., and * for any rest of the key.
+// Create, Change or Delete until it is disabled. In a pattern, ? stands for one segment of one
+// or more characters other than / and ., and * for any rest of the key.
 using System;
 using System.ComponentModel;
 using System.Text.RegularExpressions;
@@ -58,7 +58,7 @@ namespace GroupLab.Networking
 
 		internal void Notify(string key, object value, object previous, SubscriptionNotification reason)
 		{
-			if (match.IsMatch(key) && Notified != null)
+			if (Enabled && match.IsMatch(key) && Notified != null)
 				Notified(this, new SubscriptionEventArgs(key, value, previous, reason));
 		}
 	}
