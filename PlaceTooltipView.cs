@@ -67,7 +67,7 @@ namespace CommunityBar
 				this.place.PersonSubscribed -= new CbModel.PersonEventHandler(place_PersonSubscribed);
 				this.place.PersonUnsubscribed -= new CbModel.PersonEventHandler(place_PersonUnsubscribed);
 				foreach(CbModel.Person person in place.People)
-					person.StatusChanged -= new CbModel.PersonEventHandler(p_StatusChanged);
+					person.StatusChanged -= new CbModel.PersonEventHandler(person_StatusChanged);
 			}
 			base.Dispose( disposing );
 		}
@@ -201,17 +201,17 @@ namespace CommunityBar
 				AddPerson(person);
 		}
 
-		private void AddPerson(CbModel.Person p)
+		private void AddPerson(CbModel.Person person)
 		{
 			// Only the exact string "Online" counts as online. Any other status goes to the
 			// offline list.
-			if(p.Status == "Online")
-				onlineMemberListBox.Items.Add(p);
+			if(person.Status == "Online")
+				onlineMemberListBox.Items.Add(person);
 			else
-				offlineMemberListBox.Items.Add(p);
+				offlineMemberListBox.Items.Add(person);
 
 			// The handler is added again on every call, so a person added twice gets it twice.
-			p.StatusChanged += new CbModel.PersonEventHandler(p_StatusChanged);
+			person.StatusChanged += new CbModel.PersonEventHandler(person_StatusChanged);
 		}
 
 		private void InitialiseItems()
@@ -253,11 +253,10 @@ namespace CommunityBar
 
 			itemView.Dock = System.Windows.Forms.DockStyle.None;
 
-			// Count starts at 2 because memberPanel and menuPanel sit in itemPanel too. Here col
-			// is the grid row and row the column: Count 4 gives col 1, row 0 (x 0, y 150), and
-			// Count 5 gives col 1, row 1 (x 150, y 150).
-			int col = itemPanel.Controls.Count / GRID_WIDTH;
-			int row = itemPanel.Controls.Count - col * GRID_WIDTH;
+			// Count starts at 2 because memberPanel and menuPanel sit in itemPanel too: Count 4
+			// gives row 1, col 0 (x 0, y 150), and Count 5 gives row 1, col 1 (x 150, y 150).
+			int row = itemPanel.Controls.Count / GRID_WIDTH;
+			int col = itemPanel.Controls.Count - row * GRID_WIDTH;
 
 			int x = 0;
 			
@@ -272,12 +271,12 @@ namespace CommunityBar
 			else
 			{
 				// A new grid row starts only in column 0, so the height grows once per four items.
-				if(row == 0)
+				if(col == 0)
 					Height += ITEM_SIDE;
-				x = row * ITEM_SIDE;
+				x = col * ITEM_SIDE;
 			}
 
-			int y = col * ITEM_SIDE;
+			int y = row * ITEM_SIDE;
 
 			itemView.Location = new System.Drawing.Point(x, y);
 
@@ -313,7 +312,7 @@ namespace CommunityBar
 			if(offlineMemberListBox.Items.Contains(e.Person))
 				offlineMemberListBox.Items.Remove(e.Person);
 
-			e.Person.StatusChanged -= new CbModel.PersonEventHandler(p_StatusChanged);
+			e.Person.StatusChanged -= new CbModel.PersonEventHandler(person_StatusChanged);
 		}
 
 		public override void Maximise()
@@ -321,7 +320,7 @@ namespace CommunityBar
 			placeGroup.ShowSeparate();
 		}
 
-		private void p_StatusChanged(object sender, CbModel.PersonEventArgs e)
+		private void person_StatusChanged(object sender, CbModel.PersonEventArgs e)
 		{
 			// The person is removed from both lists before being re-added, so it appears in
 			// exactly one list after a status change.
