@@ -129,7 +129,7 @@ namespace PresenceItem
 
 			if (presence.IsActive(itemName))
 			{
-				item = (presence.ActiveItems[itemName] as IPresenceComponent).GetSeparateComponent(((Control) defaultItemPanel).Size);
+				item = (presence.ActiveItems[itemName] as IPresenceComponent).GetSeparateComponent(defaultItemPanel.Size);
 			}
 			else
 			{

@@ -16,7 +16,7 @@ namespace PresenceItem
 		private PresenceItem presence;
 
 		private System.Windows.Forms.Panel viewerBox;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.Label loadingLbl;
 
 		/// <summary>
 		/// Set while RefreshView changes the selection from code, so the resulting
@@ -68,7 +68,7 @@ namespace PresenceItem
 		{
 			this.itemSelectBox = new System.Windows.Forms.ComboBox();
 			this.viewerBox = new System.Windows.Forms.Panel();
-			this.label1 = new System.Windows.Forms.Label();
+			this.loadingLbl = new System.Windows.Forms.Label();
 			this.viewerBox.SuspendLayout();
 			this.SuspendLayout();
 			// 
@@ -84,22 +84,22 @@ namespace PresenceItem
 			// 
 			// viewerBox
 			// 
-			this.viewerBox.Controls.Add(this.label1);
+			this.viewerBox.Controls.Add(this.loadingLbl);
 			this.viewerBox.Dock = System.Windows.Forms.DockStyle.Top;
 			this.viewerBox.Location = new System.Drawing.Point(0, 0);
 			this.viewerBox.Name = "viewerBox";
 			this.viewerBox.Size = new System.Drawing.Size(150, 112);
 			this.viewerBox.TabIndex = 2;
 			// 
-			// label1
+			// loadingLbl
 			// 
-			this.label1.Dock = System.Windows.Forms.DockStyle.Fill;
-			this.label1.Location = new System.Drawing.Point(0, 0);
-			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(150, 112);
-			this.label1.TabIndex = 0;
-			this.label1.Text = "Loading...";
-			this.label1.TextAlign = System.Drawing.ContentAlignment.TopCenter;
+			this.loadingLbl.Dock = System.Windows.Forms.DockStyle.Fill;
+			this.loadingLbl.Location = new System.Drawing.Point(0, 0);
+			this.loadingLbl.Name = "loadingLbl";
+			this.loadingLbl.Size = new System.Drawing.Size(150, 112);
+			this.loadingLbl.TabIndex = 0;
+			this.loadingLbl.Text = "Loading...";
+			this.loadingLbl.TextAlign = System.Drawing.ContentAlignment.TopCenter;
 			// 
 			// MasterTransient
 			// 
