@@ -109,7 +109,7 @@ namespace PresenceItem
 					IJPEG j = new JPEG();
 					Photo p = (Photo) j.Decompress((Collabrary.Buffer) e.Value);
 					Image blank = im;
-					im = System.Drawing.Image.FromHbitmap((IntPtr) p.Hbitmap);
+					im = System.Drawing.Image.FromHbitmap(p.Hbitmap);
 					blank.Dispose();
 				}
 				catch (Exception)
@@ -170,24 +170,24 @@ namespace PresenceItem
 		public Control GetTile(Size size)
 		{	
 			medium.SuspendLayout();
-			float ratio = 144.0f/172.0f;
-			float currentRatio = ((float) size.Height) / ((float) size.Width);
+			float ratio = (float) imageHeight / imageWidth;
+			float currentRatio = (float) size.Height / size.Width;
 			// Fits the image's aspect ratio inside size. At 100x50, 0.5 < 0.837, so height is 50
 			// and width is 172 * 50 / 144 = 59. At 100x200, width is 100 and height is 144 * 100 /
 			// 172 = 83.
 			if (currentRatio < ratio)
 			{
 				medium.Height = size.Height;
-				medium.Width = (int) (172.0f * size.Height / 144.0f);
+				medium.Width = (int) ((float) imageWidth * size.Height / imageHeight);
 			}
 			else
 			{
 				medium.Width = size.Width;
-				medium.Height = (int) (144.0f * size.Width / 172.0f);
+				medium.Height = (int) ((float) imageHeight * size.Width / imageWidth);
 			}
 			medium.ResumeLayout(true);
 			// Height that keeps the aspect ratio at this width; a width of 172 gives 144.
-			this.maxHeight = (int) (144.0f * size.Width / 172.0f);
+			this.maxHeight = (int) ((float) imageHeight * size.Width / imageWidth);
 			return this.medium;
 		}
 		
@@ -214,7 +214,7 @@ namespace PresenceItem
 
 		public void SetWidth(int width)
 		{
-			this.maxHeight = (int) (144.0f * (float) width / 172.0f);
+			this.maxHeight = (int) ((float) imageHeight * width / imageWidth);
 		}
 
 		private void picture_Click(object sender, EventArgs e)
@@ -231,7 +231,6 @@ namespace PresenceItem
 		private void t_Disposed(object sender, EventArgs e)
 		{
 			transients.Remove(sender);
-			sender = null;
 		}
 
 		private void separate_Disposed(object sender, EventArgs e)
