@@ -36,23 +36,23 @@ namespace PresenceItem
 			Panel p = new Panel();
 			p.Size = size;
 
-			Label l = new Label();
-			l.Text = name;
-			l.Height = size.Height / 2;
-			l.TextAlign = ContentAlignment.TopCenter;
-			l.BackColor = Color.Black;
-			l.ForeColor = Color.Yellow;
-			l.Dock = DockStyle.Top;
-			p.Controls.Add(l);
+			Label nameLbl = new Label();
+			nameLbl.Text = name;
+			nameLbl.Height = size.Height / 2;
+			nameLbl.TextAlign = ContentAlignment.TopCenter;
+			nameLbl.BackColor = Color.Black;
+			nameLbl.ForeColor = Color.Yellow;
+			nameLbl.Dock = DockStyle.Top;
+			p.Controls.Add(nameLbl);
 
-			Label x = new Label();
-			x.Text = email;
-			x.Height = size.Height / 2;
-			x.TextAlign = ContentAlignment.TopCenter;
-			x.BackColor = Color.Black;
-			x.ForeColor = Color.Yellow;
-			x.Dock = DockStyle.Bottom;
-			p.Controls.Add(x);
+			Label emailLbl = new Label();
+			emailLbl.Text = email;
+			emailLbl.Height = size.Height / 2;
+			emailLbl.TextAlign = ContentAlignment.TopCenter;
+			emailLbl.BackColor = Color.Black;
+			emailLbl.ForeColor = Color.Yellow;
+			emailLbl.Dock = DockStyle.Bottom;
+			p.Controls.Add(emailLbl);
 
 			return p;
 		}
@@ -96,8 +96,7 @@ namespace PresenceItem
 			// The node at path holds the owner id, and that id is also a key whose value is the
 			// display name.
 			String uid = (this.sd[this.path] as Map)["owner"] as string;
-			String n = this.sd[uid] as string;
-			name = n;
+			name = this.sd[uid] as string;
 			// Drops the first 8 characters and the last one. A 20-character uid yields 11
 			// characters. A uid shorter than 9 characters throws.
 			email = uid.Substring(8, uid.Length - 9);

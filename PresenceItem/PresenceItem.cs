@@ -123,8 +123,8 @@ namespace PresenceItem
 				// components such as NameItem read the owner from their own node.
 				Map hoster = sd[path] as Map;
 				value["type"] = itemName;
-				value["owner"] = (hoster)["owner"];
-				value["place"] = (hoster)["place"];
+				value["owner"] = hoster["owner"];
+				value["place"] = hoster["place"];
 				sd[path + "/" + itemName] = value;
 			}
 		}
