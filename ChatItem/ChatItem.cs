@@ -34,7 +34,7 @@ namespace ChatItem {
 			separate.BackColor = System.Drawing.Color.FromArgb(255,255,128);
 			separate.ForeColor = System.Drawing.Color.Black;
 			separate.TextChanged += new EventHandler(separate_TextChanged);
-			form.Text = tile.Name;
+			form.Text = tile.OwnerName;
 			form.Controls.Add(separate);
 			form.Show();
 		}
@@ -53,9 +53,8 @@ namespace ChatItem {
 
 			// The item's map holds an "owner" entry whose value is itself a key whose value is the
 			// name shown on the tile.
-			String subkey = (String) ((Map) this.sd[key])["owner"];
-			String name = (String) this.sd[subkey];
-			tile.Name = name;
+			String ownerKey = (String) ((Map) this.sd[key])["owner"];
+			tile.OwnerName = (String) this.sd[ownerKey];
 
 			if (this.master) {
 				// The owner resets the shared note to empty on every start.
@@ -248,7 +247,7 @@ namespace ChatItem {
 				this.textLbl.Text = value;
 			}
 		}
-		public string Name {
+		public string OwnerName {
 			get {
 				return this.nameLbl.Text;
 			}

@@ -38,7 +38,7 @@ namespace CommunityBar.Tests
 			((RichTextBox) owners.GetTransientFocus(side)).Text = "Lunch at noon";
 
 			Bars.WaitFor(() => tile.MessageText == "Lunch at noon");
-			Assert.Equal("Alice", tile.Name);
+			Assert.Equal("Alice", tile.OwnerName);
 			Assert.Equal("Lunch at noon", viewersPopUp.Text);
 			Assert.Equal(Color.Red, Mark(tile));
 		}
